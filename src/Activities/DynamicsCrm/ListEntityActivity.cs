@@ -1,0 +1,37 @@
+using System;
+using System.Text;
+
+using AutoMate.Core;
+using AutoMate.Core.Interfaces;
+using AutoMate.Core.Steps.Lists;
+
+using AutoMate.Utilities.Helpers;
+using AutoMate.Plugins.Crm.Actions;
+using AutoMate.Plugins.Crm.Core;
+
+
+
+namespace AutoMate.Plugins.Crm.Activities.DynamicsCrm
+{
+    [ActivityMetadata(ResourceClass=typeof(AutoMate.Resources.Plugins.Crm.R), LabelResource="ActivityLabelDynamicsCrmListEntity", TitleResource="ActivityTitleDynamicsCrmListEntity", CategoryResource="CategoryEntity", KeywordsResource="ActivityKeywordsDynamicsCrmListEntity", HelpId=1002109)]
+    [Activity(Id="list_entity", DefaultAttribute="QUERY", BelongsTo=typeof(DynamicsCrmAction), BinderType=typeof(AutoMate.Plugins.Crm.Binders.DynamicsCrm.ListEntityBinder))]
+    public class ListEntityActivity : ActivityInfo
+    {
+        public override string GetStepDescription(AmlParam p)
+        {
+            StringBuilder sb = new StringBuilder();
+
+            String e = p.GetString("ENTITY");
+            String resultDataSet = p.GetString("RESULTDATASET");
+
+            // The arguments are the result dataset first and then the entity, which is the reverse
+            // of the other steps. The format string must use this order.
+            sb.Append(String.Format(AutoMate.Resources.Plugins.Crm.R.ActivitySDDynamicsCrmListEntity, resultDataSet, e));
+
+            // The session text is appended after the main sentence.
+            sb.Append(Core.Utilities.GetSessionString(p, this.Action));
+
+            return sb.ToString();
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.Text;
+
+using AutoMate.Core;
+using AutoMate.Core.Interfaces;
+using AutoMate.Core.Steps;
+
+using AutoMate.Utilities.Helpers;
+using AutoMate.Plugins.Crm.Actions;
+using AutoMate.Plugins.Crm.Core;
+
+
+namespace AutoMate.Plugins.Crm.Activities.DynamicsCrm
+{
+    [ActivityMetadata(ResourceClass=typeof(AutoMate.Resources.Plugins.Crm.R), LabelResource="ActivityLabelDynamicsCrmUpdateEntity", TitleResource="ActivityTitleDynamicsCrmUpdateEntity", CategoryResource="CategoryEntity", KeywordsResource="ActivityKeywordsDynamicsCrmUpdateEntity", HelpId=1002111)]
+    [Activity(Id="update_entity", BelongsTo=typeof(DynamicsCrmAction), BinderType=typeof(AutoMate.Plugins.Crm.Binders.DynamicsCrm.UpdateEntityBinder))]
+    public class UpdateEntityActivity : ActivityInfo
+    {
+        public override string GetStepDescription(AmlParam p)
+        {
+            StringBuilder sb = new StringBuilder();
+
+            String Entity = p.GetString("ENTITY");
+            String id = p.GetString("ID");
+
+            // The format is filled with the entity and then the record id.
+            sb.Append(String.Format(AutoMate.Resources.Plugins.Crm.R.ActivitySDDynamicsCrmUpdateEntity, Entity, id));
+
+            // The session text is appended after the main sentence.
+            sb.Append(Core.Utilities.GetSessionString(p, this.Action));
+
+            return sb.ToString();
+        }
+
+    }
+}
