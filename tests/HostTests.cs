@@ -97,6 +97,17 @@ namespace AutoMate.Plugins.Crm.Tests
         }
 
         [Fact]
+        public void ABlankRequiredFieldIsNamedBeforeAnyServerCall()
+        {
+            var error = Assert.Throws<MissingRequiredParameterException>(
+                () => runner.Run(Read("<AMDYNAMICSCRM ACTIVITY=\"delete_entity\" ENTITY=\"account\" ID=\" \"" + Custom + "/>")));
+            Assert.Contains("ID", error.Message);
+            error = Assert.Throws<MissingRequiredParameterException>(
+                () => runner.Run(Read("<AMDYNAMICSCRM ACTIVITY=\"create_session\" SERVER=\"crm.local\" USERNAME=\"user\"/>")));
+            Assert.Contains("PASSWORD", error.Message);
+        }
+
+        [Fact]
         public void TheLicenceIsRefusedAtTheStart()
         {
             Assert.Throws<LicenseException>(() => License.Check(new DynamicsCrmAction()));

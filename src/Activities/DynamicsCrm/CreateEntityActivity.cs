@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using AutoMate.Plugins.Crm.Constructs;
 using System.Text;
 
 using AutoMate.Core;
@@ -33,5 +35,11 @@ namespace AutoMate.Plugins.Crm.Activities.DynamicsCrm
             return sb.ToString();
         }
 
+        public override void Run(GenericBinder binder, IContext context)
+        {
+            var b = (Binders.DynamicsCrm.CreateEntityBinder)binder;
+            String entity = b.REntity, variable = b.RResultVariable;
+            Core.Utilities.Run(b, context, client => context.Variables[variable] = client.Create(entity, new List<AttributeConstruct>(b.Attribute)));
+        }
     }
 }

@@ -31,5 +31,10 @@ namespace AutoMate.Plugins.Crm.Activities.DynamicsCrm
 
             sb.Append(String.Format(AutoMate.Resources.Plugins.Crm.R.ActivitySDDynamicsCrmCreateSession, csName, server));
         }
+
+        public override void Run(GenericBinder binder, IContext context)
+        {
+            context.Sessions[binder.SessionName] = Core.Utilities.Connect((Binders.DynamicsCrm.CreateSessionBinder)binder);
+        }
     }
 }

@@ -32,5 +32,11 @@ namespace AutoMate.Plugins.Crm.Activities.DynamicsCrm
             return sb.ToString();
         }
 
+        public override void Run(GenericBinder binder, IContext context)
+        {
+            var b = (Binders.DynamicsCrm.DeleteEntityBinder)binder;
+            String entity = b.REntity, id = b.REntityId;
+            Core.Utilities.Run(b, context, client => client.Delete(entity, id));
+        }
     }
 }

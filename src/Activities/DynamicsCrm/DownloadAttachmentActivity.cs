@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text;
 
 using AutoMate.Core;
@@ -32,5 +33,13 @@ namespace AutoMate.Plugins.Crm.Activities.DynamicsCrm
             return sb.ToString();
         }
 
+        public override void Run(GenericBinder binder, IContext context)
+        {
+            var b = (Binders.DynamicsCrm.DownloadAttachmentBinder)binder;
+            String id = b.REntityId, destination = b.RDestination;
+            if (File.Exists(destination) && !b.bOverwrite)
+                throw new ActivityException(CrmErrors.FileAlreadyExist, AutoMate.Resources.Plugins.Crm.R.ErrorFileAlreadyExist);
+            Core.Utilities.Run(b, context, client => client.DownloadAttachment(id, destination));
+        }
     }
 }

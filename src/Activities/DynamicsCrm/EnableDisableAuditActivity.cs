@@ -37,5 +37,18 @@ namespace AutoMate.Plugins.Crm.Activities.DynamicsCrm
             return sb.ToString();
         }
 
+        public override void Run(GenericBinder binder, IContext context)
+        {
+            var b = (Binders.DynamicsCrm.EnableDisableAuditBinder)binder;
+            bool flag = b.Action == AuditAction.Enable;
+            String entity = b.bAuditEntity ? b.REntity : null;
+            Core.Utilities.Run(b, context, client =>
+            {
+                if (b.bAuditOrganization)
+                    client.EnableOrganizationAuditing(flag);
+                if (b.bAuditEntity)
+                    client.EnableEntityAuditing(entity, flag);
+            });
+        }
     }
 }

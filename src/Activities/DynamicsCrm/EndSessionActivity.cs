@@ -23,5 +23,11 @@ namespace AutoMate.Plugins.Crm.Activities.DynamicsCrm
             // The session name fills the resource format's single placeholder.
             return String.Format(AutoMate.Resources.Plugins.Crm.R.ActivitySDDynamicsCrmEndSession, SessionName);
         }
+
+        public override void Run(GenericBinder binder, IContext context)
+        {
+            Core.Utilities.GetSession(context, binder.SessionName).Dispose();
+            context.Sessions.Remove(binder.SessionName);
+        }
     }
 }

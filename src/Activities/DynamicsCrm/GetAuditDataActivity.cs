@@ -34,5 +34,11 @@ namespace AutoMate.Plugins.Crm.Activities.DynamicsCrm
             return sb.ToString();
         }
 
+        public override void Run(GenericBinder binder, IContext context)
+        {
+            var b = (Binders.DynamicsCrm.GetAuditDataBinder)binder;
+            String entity = b.REntity, id = b.REntityId, dataset = b.RDataset;
+            Core.Utilities.Run(b, context, client => context.Datasets[dataset] = client.GetAuditRecords(entity, id));
+        }
     }
 }

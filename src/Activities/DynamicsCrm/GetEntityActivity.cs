@@ -35,5 +35,12 @@ namespace AutoMate.Plugins.Crm.Activities.DynamicsCrm
             return sb.ToString();
         }
 
+        public override void Run(GenericBinder binder, IContext context)
+        {
+            var b = (Binders.DynamicsCrm.GetEntityBinder)binder;
+            String entity = b.REntity, id = b.REntityId, dataset = b.RDataset;
+            String columns = b.ColumnType == ColumnType.SpecificColumns ? b.Columns : null;
+            Core.Utilities.Run(b, context, client => context.Datasets[dataset] = client.Get(entity, id, columns));
+        }
     }
 }

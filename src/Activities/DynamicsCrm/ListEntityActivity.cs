@@ -33,5 +33,14 @@ namespace AutoMate.Plugins.Crm.Activities.DynamicsCrm
 
             return sb.ToString();
         }
+
+        public override void Run(GenericBinder binder, IContext context)
+        {
+            var b = (Binders.DynamicsCrm.ListEntityBinder)binder;
+            String entity = b.REntity, dataset = b.RDataset;
+            String columns = b.QueryType == QueryType.Expression && b.ColumnType == ColumnType.SpecificColumns ? b.Columns : null;
+            String query = b.QueryType == QueryType.FetchXml ? b.Query : null;
+            Core.Utilities.Run(b, context, client => context.Datasets[dataset] = client.List(entity, b.QueryType, columns, query));
+        }
     }
 }

@@ -31,5 +31,11 @@ namespace AutoMate.Plugins.Crm.Activities.DynamicsCrm
             return sb.ToString();
         }
 
+        public override void Run(GenericBinder binder, IContext context)
+        {
+            var b = (Binders.DynamicsCrm.StartWorkflowBinder)binder;
+            String workflowId = b.RQWorkflowId, id = b.REntityId, variable = b.RResultVariable;
+            Core.Utilities.Run(b, context, client => context.Variables[variable] = client.RunWorkflow(workflowId, id));
+        }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using AutoMate.Plugins.Crm.Constructs;
 using System.Text;
 
 using AutoMate.Core;
@@ -32,5 +34,11 @@ namespace AutoMate.Plugins.Crm.Activities.DynamicsCrm
             return sb.ToString();
         }
 
+        public override void Run(GenericBinder binder, IContext context)
+        {
+            var b = (Binders.DynamicsCrm.UpdateEntityBinder)binder;
+            String entity = b.REntity, id = b.REntityId;
+            Core.Utilities.Run(b, context, client => client.Update(entity, id, new List<AttributeConstruct>(b.Attribute)));
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text;
 
 using AutoMate.Core;
@@ -35,5 +36,13 @@ namespace AutoMate.Plugins.Crm.Activities.DynamicsCrm
             return sb.ToString();
         }
 
+        public override void Run(GenericBinder binder, IContext context)
+        {
+            var b = (Binders.DynamicsCrm.UploadAttachmentBinder)binder;
+            String source = b.RSource, entity = b.REntity, id = b.REntityId, variable = b.RResultVariable;
+            if (!File.Exists(source))
+                throw new ActivityException(CrmErrors.FileNotExist, AutoMate.Resources.Plugins.Crm.R.ErrorFileNotExist);
+            Core.Utilities.Run(b, context, client => context.Variables[variable] = client.UploadAttachment(source, b.MimeType, id, entity));
+        }
     }
 }

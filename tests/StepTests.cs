@@ -1,0 +1,186 @@
+using System;
+using System.IO;
+using System.Linq;
+using AutoMate.Core;
+using AutoMate.Plugins.Crm.Actions;
+using AutoMate.Plugins.Crm.Binders.DynamicsCrm;
+using AutoMate.Plugins.Types;
+using AutoMate.Utilities.Helpers;
+using Microsoft.Crm.Sdk.Messages;
+using Microsoft.Xrm.Sdk;
+using Xunit;
+
+namespace AutoMate.Plugins.Crm.Tests
+{
+    /// <summary>Each activity run through the host's step runner on a session that holds the fake-backed client.</summary>
+    public class StepTests : IDisposable
+    {
+        protected readonly StepRunner runner = new StepRunner(new DynamicsCrmAction());
+        protected readonly FakeOrganizationService service = FakeOrganizationService.New();
+        private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+
+        public StepTests()
+        {
+            runner.Context.Sessions["crm"] = new FakeCrmClient(service);
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
+        }
+
+        protected void Run(string activity, string attributes, string children = "")
+        {
+            foreach (var step in runner.Read("<AMDYNAMICSCRM ACTIVITY=\"" + activity + "\" SESSION=\"crm\" " + attributes + ">" + children + "</AMDYNAMICSCRM>"))
+                runner.Run(step);
+        }
+
+        protected string[] Column(string dataset, string column)
+        {
+            var data = runner.Context.Datasets[dataset];
+            var index = Array.IndexOf(data.Columns, column);
+            return data.Rows.Select(r => r[index]).ToArray();
+        }
+
+        private Guid Account(string name)
+        {
+            return service.Create(new Entity("account") { ["name"] = name });
+        }
+
+        private string File(string name)
+        {
+            return Path.Combine(folder, name);
+        }
+
+        [Fact]
+        public void CreateThenListAndGetItBack()
+        {
+            Run("create_entity", "ENTITY=\"account\" RESULTVARIABLE=\"id\"", "<Attribute LogicalName=\"name\" Type=\"String\" Value=\"Contoso\"/>");
+            Run("list_entity", "ENTITY=\"account\" RESULTDATASET=\"all\"");
+            Run("get_entity", "ENTITY=\"account\" ID=\"%id%\" COLUMNS=\"name\" RESULTDATASET=\"one\"");
+
+            var id = (string)runner.Context.Variables["id"];
+            Assert.Equal("Contoso", service.Records["account"][new Guid(id)]["name"]);
+            Assert.Equal(new[] { "Contoso" }, Column("all", "name"));
+            Assert.Equal(new[] { "name" }, runner.Context.Datasets["one"].Columns);
+            Assert.Equal(new[] { "Contoso" }, Column("one", "name"));
+        }
+
+        [Fact]
+        public void UpdateChangesTheGivenAttributes()
+        {
+            var id = Account("Contoso");
+            Run("update_entity", "ENTITY=\"account\" ID=\"" + id + "\"", "<Attribute LogicalName=\"name\" Type=\"String\" Value=\"Fabrikam\"/>");
+            Assert.Equal("Fabrikam", service.Records["account"][id]["name"]);
+        }
+
+        [Fact]
+        public void DeleteRemovesTheRecord()
+        {
+            var id = Account("Contoso");
+            Run("delete_entity", "ENTITY=\"account\" ID=\"" + id + "\"");
+            Assert.Empty(service.Records["account"]);
+        }
+
+        [Fact]
+        public void AnUploadedFileDownloadsWithTheSameBytes()
+        {
+            var bytes = new byte[] { 0, 1, 2, 250, 255 };
+            System.IO.File.WriteAllBytes(File("a.bin"), bytes);
+            var id = Account("Contoso");
+
+            Run("upload_attachment", "SOURCE=\"" + File("a.bin") + "\" ENTITY=\"account\" ID=\"" + id + "\" RESULTVARIABLE=\"note\"");
+            Run("download_attachment", "ID=\"%note%\" DESTINATION=\"" + File("b.bin") + "\"");
+
+            var note = service.Records["annotation"].Values.Single();
+            Assert.Equal("a.bin", note["filename"]);
+            Assert.Equal(id, ((EntityReference)note["objectid"]).Id);
+            Assert.Equal(bytes, System.IO.File.ReadAllBytes(File("b.bin")));
+        }
+
+        [Fact]
+        public void StartWorkflowActivatesAndRunsItOnTheRecord()
+        {
+            var workflow = Guid.NewGuid();
+            var id = Account("Contoso");
+            Run("start_workflow", "WORKFLOWID=\"" + workflow + "\" ID=\"" + id + "\" RESULTVARIABLE=\"job\"");
+
+            var job = service.Records["asyncoperation"][new Guid((string)runner.Context.Variables["job"])];
+            Assert.Equal(workflow, job["workflowid"]);
+            Assert.Equal(id, job["regardingobjectid"]);
+            Assert.Equal(workflow, service.Calls.OfType<SetStateRequest>().Single().EntityMoniker.Id);
+        }
+
+        [Fact]
+        public void AuditingIsEnabledAndDisabledForTheOrganizationAndAnEntity()
+        {
+            Run("enable_disable_audit", "ACTION=\"enable\" AUDITORGANIZATION=\"YES\" AUDITENTITY=\"YES\" ENTITY=\"account\"");
+            Assert.Equal(true, service.Records["organization"][service.OrganizationId]["isauditenabled"]);
+            Assert.True(service.Calls.OfType<Microsoft.Xrm.Sdk.Messages.UpdateEntityRequest>().Last().Entity.IsAuditEnabled.Value);
+
+            Run("enable_disable_audit", "ACTION=\"disable\" AUDITORGANIZATION=\"YES\" AUDITENTITY=\"YES\" ENTITY=\"account\"");
+            Assert.Equal(false, service.Records["organization"][service.OrganizationId]["isauditenabled"]);
+            Assert.False(service.Calls.OfType<Microsoft.Xrm.Sdk.Messages.UpdateEntityRequest>().Last().Entity.IsAuditEnabled.Value);
+        }
+
+        [Fact]
+        public void AuditRecordsListEveryChangedAttribute()
+        {
+            var id = Account("Fabrikam");
+            service.Audit.Add(new AttributeAuditDetail
+            {
+                AuditRecord = new Entity("audit") { ["operation"] = "Update" },
+                OldValue = new Entity("account") { ["name"] = "Contoso", ["city"] = "Oslo" },
+                NewValue = new Entity("account") { ["name"] = "Fabrikam" },
+            });
+            Run("get_audit_records", "ENTITY=\"account\" ID=\"" + id + "\" RESULTDATASET=\"audit\"");
+
+            Assert.Equal(new[] { "Update" }, Column("audit", "operation"));
+            Assert.Equal("Attribute: name, old value: Contoso, new value: Fabrikam" + Environment.NewLine
+                + "Attribute: city, old value: Oslo, new value: (no value)" + Environment.NewLine, Column("audit", "auditrecords")[0]);
+        }
+
+        [Fact]
+        public void CreateSessionFailsAsCrmFailedWhenNoServerAnswers()
+        {
+            var password = Crypt.Encrypt("secret", new DynamicsCrmAction().CryptPassphrase);
+            var settings = "SESSION=\"new\" SERVER=\"127.0.0.1:1\" USERNAME=\"user\" PASSWORD=\"" + password + "\" AUTHTYPE=\"ActiveDirectory\" ";
+            var error = Assert.Throws<ActivityException>(() => runner.Run(runner.Read("<AMDYNAMICSCRM ACTIVITY=\"create_session\" "
+                + settings + "ORGANIZATIONURI=\"http://127.0.0.1:1/XRMServices/2011/Organization.svc\"/>")[0]));
+            Assert.Equal(CrmErrors.CrmFailed, error.Code);
+
+            error = Assert.Throws<ActivityException>(() => runner.Run(runner.Read("<AMDYNAMICSCRM ACTIVITY=\"create_session\" "
+                + settings + "AUTODISCOVER=\"YES\" ORGANIZATION=\"org\" PROTOCOL=\"http\"/>")[0]));
+            Assert.Equal(CrmErrors.AutoDiscoveryFailed, error.Code);
+            Assert.False(runner.Context.Sessions.ContainsKey("new"));
+        }
+
+        [Fact]
+        public void EndSessionClosesAndRemovesTheSession()
+        {
+            Run("end_session", "");
+            Assert.False(runner.Context.Sessions.ContainsKey("crm"));
+            Assert.True(service.Disposed);
+        }
+
+        [Fact]
+        public void FileAndSessionErrorsComeBeforeAnyServerCall()
+        {
+            var id = Account("Contoso");
+            service.Calls.Clear();
+            System.IO.File.WriteAllText(File("b.bin"), "kept");
+
+            var error = Assert.Throws<ActivityException>(() => Run("upload_attachment", "SOURCE=\"" + File("none.bin") + "\" ENTITY=\"account\" ID=\"" + id + "\" RESULTVARIABLE=\"note\""));
+            Assert.Equal(CrmErrors.FileNotExist, error.Code);
+            error = Assert.Throws<ActivityException>(() => Run("download_attachment", "ID=\"" + id + "\" DESTINATION=\"" + File("b.bin") + "\""));
+            Assert.Equal(CrmErrors.FileAlreadyExist, error.Code);
+            runner.Context.Sessions.Clear();
+            error = Assert.Throws<ActivityException>(() => Run("delete_entity", "ENTITY=\"account\" ID=\"" + id + "\""));
+            Assert.Equal(CrmErrors.Session, error.Code);
+
+            Assert.Empty(service.Calls);
+            Assert.Equal("kept", System.IO.File.ReadAllText(File("b.bin")));
+        }
+    }
+}
