@@ -8,11 +8,17 @@ using AutoMate.Plugins.Types;
 using AutoMate.Utilities.Helpers;
 using Microsoft.Crm.Sdk.Messages;
 using Microsoft.Xrm.Sdk;
+using Microsoft.Xrm.Sdk.Discovery;
+using Microsoft.Xrm.Sdk.Metadata;
+using Microsoft.Xrm.Sdk.Query;
 using Xunit;
 
 namespace AutoMate.Plugins.Crm.Tests
 {
-    /// <summary>Each activity run through the host's step runner on a session that holds the fake-backed client.</summary>
+    /// <summary>
+    /// Each activity run through the host's step runner on a session that holds the fake-backed
+    /// client, then the client's rules that the steps rest on.
+    /// </summary>
     public class StepTests : IDisposable
     {
         protected readonly StepRunner runner = new StepRunner(new DynamicsCrmAction());
@@ -181,6 +187,82 @@ namespace AutoMate.Plugins.Crm.Tests
 
             Assert.Empty(service.Calls);
             Assert.Equal("kept", System.IO.File.ReadAllText(File("b.bin")));
+        }
+
+        [Fact]
+        public void ListReadsEveryPageAndFlattensRecordsWithDifferentColumns()
+        {
+            for (var i = 0; i < 11; i++)
+                Account("a" + i);
+            service.Create(new Entity("account") { ["name"] = "a11", ["city"] = "Oslo" });
+
+            Run("list_entity", "ENTITY=\"account\" COLUMNS=\"name,city\" RESULTDATASET=\"expression\"");
+            Run("list_entity", "ENTITY=\"account\" QUERY=\"&lt;fetch&gt;&lt;entity name='account'&gt;&lt;all-attributes/&gt;&lt;/entity&gt;&lt;/fetch&gt;\" RESULTDATASET=\"fetch\"");
+
+            var names = Enumerable.Range(0, 12).Select(i => "a" + i).ToArray();
+            Assert.Equal(names, Column("expression", "name"));
+            Assert.Equal(names, Column("fetch", "name"));
+            Assert.Equal(new string[11].Concat(new[] { "Oslo" }), Column("fetch", "city"));
+            Assert.Equal(2, service.Calls.OfType<QueryExpression>().Count());
+            Assert.Equal(3, service.Calls.OfType<FetchExpression>().Count());
+        }
+
+        [Fact]
+        public void AttributesAreConvertedByTheirDeclaredType()
+        {
+            var guid = Guid.NewGuid();
+            var types = new[]
+            {
+                "String:text", "Picklist:3,Red", "Lookup:contact," + guid, "Money:12.5", "Uniqueidentifier:" + guid,
+                "DateTime:2024-05-06", "Integer:42", "Decimal:1.25", "Double:2.5", "Boolean:true", "Unknown:raw",
+            };
+            Run("create_entity", "ENTITY=\"account\" RESULTVARIABLE=\"id\"", string.Concat(types.Select((t, i) =>
+                "<Attribute LogicalName=\"a" + i + "\" Type=\"" + t.Split(':')[0] + "\" Value=\"" + t.Substring(t.IndexOf(':') + 1) + "\"/>")));
+
+            var record = service.Records["account"].Values.Single();
+            Assert.Equal("text", record["a0"]);
+            Assert.Equal(3, ((OptionSetValue)record["a1"]).Value);
+            Assert.Equal(new EntityReference("contact", guid), record["a2"]);
+            Assert.Equal(12.5m, ((Money)record["a3"]).Value);
+            Assert.Equal(guid, record["a4"]);
+            Assert.Equal(new DateTime(2024, 5, 6), record["a5"]);
+            Assert.Equal(42, record["a6"]);
+            Assert.Equal(1.25m, record["a7"]);
+            Assert.Equal(2.5, record["a8"]);
+            Assert.Equal(true, record["a9"]);
+            Assert.Equal("raw", record["a10"]);
+
+            var error = Assert.Throws<ActivityException>(() => Run("create_entity", "ENTITY=\"account\" RESULTVARIABLE=\"id\"",
+                "<Attribute LogicalName=\"count\" Type=\"Integer\" Value=\"many\"/>"));
+            Assert.Equal(CrmErrors.CrmFailed, error.Code);
+            Assert.Single(service.Records["account"]);
+        }
+
+        [Fact]
+        public void MetadataListsEntitiesOrOneEntitysAttributes()
+        {
+            var account = service.Metadata.Single();
+            typeof(EntityMetadata).GetProperty("Attributes").GetSetMethod(true).Invoke(account,
+                new object[] { new AttributeMetadata[] { FakeOrganizationService.Meta(new StringAttributeMetadata(), "name") } });
+            var client = new FakeCrmClient(service);
+
+            var entity = client.GetAllMetadatas(null).Single();
+            Assert.Equal("account", entity.Name);
+            Assert.Equal("False", entity.Metadata["IsAuditEnabled"]);
+            var attribute = client.GetAllMetadatas("account").Single();
+            Assert.Equal("name", attribute.Name);
+            Assert.Equal("String", attribute.Type);
+        }
+
+        [Fact]
+        public void FindOrganizationMatchesTheUniqueNameIgnoringCase()
+        {
+            var client = new FakeCrmClient(service);
+            var organizations = new[] { "fabrikam", "contoso" }.Select(n => FakeOrganizationService.Meta(new OrganizationDetail(), n)).ToArray();
+
+            Assert.Same(organizations[1], client.FindOrganization("CONTOSO", organizations));
+            Assert.Null(client.FindOrganization("northwind", organizations));
+            Assert.Throws<ArgumentNullException>(() => client.FindOrganization(" ", organizations));
         }
     }
 }
