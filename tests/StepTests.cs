@@ -252,6 +252,7 @@ namespace AutoMate.Plugins.Crm.Tests
             var attribute = client.GetAllMetadatas("account").Single();
             Assert.Equal("name", attribute.Name);
             Assert.Equal("String", attribute.Type);
+            Assert.Equal(new[] { "None", "False", "False" }, new[] { "RequiredLevel", "IsValidForCreate", "IsValidForRead" }.Select(k => attribute.Metadata[k]));
         }
 
         [Fact]

@@ -675,9 +675,9 @@ namespace AutoMate.Plugins.Crm.Client
                     construct.Metadata.Add("DisplayName", displayName);
                     construct.Metadata.Add("SchemaName", meta.SchemaName);
                     construct.Metadata.Add("Type", construct.Type);
-                    construct.Metadata.Add("RequiredLevel ", meta.RequiredLevel.Value.ToString());
-                    construct.Metadata.Add("IsValidForCreate ", meta.IsValidForCreate.Value.ToString());
-                    construct.Metadata.Add("IsValidForRead ", meta.IsValidForRead.Value.ToString());
+                    construct.Metadata.Add("RequiredLevel", meta.RequiredLevel.Value.ToString());
+                    construct.Metadata.Add("IsValidForCreate", meta.IsValidForCreate.Value.ToString());
+                    construct.Metadata.Add("IsValidForRead", meta.IsValidForRead.Value.ToString());
                     construct.Metadata.Add("IsValidForUpdate", meta.IsValidForUpdate.Value.ToString());
                     construct.Metadata.Add("IsAuditEnabled", meta.IsAuditEnabled.Value.ToString());
                     construct.Metadata.Add("IsCustomAttribute", meta.IsCustomAttribute.Value.ToString());
