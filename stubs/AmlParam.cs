@@ -22,11 +22,6 @@ namespace AutoMate
         /// <summary>The run's variables that %name% expressions in a value are read from.</summary>
         public IDictionary<string, object> Variables { get; set; }
 
-        public override string ToString()
-        {
-            return Element.ToString(SaveOptions.DisableFormatting);
-        }
-
         public bool Has(string key)
         {
             return Element.Attribute(key) != null;
