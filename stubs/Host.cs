@@ -113,7 +113,17 @@ namespace AutoMate.Core
 
         public GenericBinder Load(AmlParam p)
         {
-            var binder = Action.GetActivity(p.GetString("ACTIVITY")).CreateBinder();
+            return Load(Activity(p), p);
+        }
+
+        private ActivityInfo Activity(AmlParam p)
+        {
+            return Action.GetActivity(p.GetString("ACTIVITY"));
+        }
+
+        private GenericBinder Load(ActivityInfo activity, AmlParam p)
+        {
+            var binder = activity.CreateBinder();
             binder.Load(p, Context);
             return binder;
         }
@@ -127,14 +137,16 @@ namespace AutoMate.Core
 
         public string Describe(AmlParam p)
         {
-            var args = new DescribeStepArgs(p, Load(p));
-            Action.GetActivity(p.GetString("ACTIVITY")).DescribeStep(args);
+            var activity = Activity(p);
+            var args = new DescribeStepArgs(p, Load(activity, p));
+            activity.DescribeStep(args);
             return args.Builder.ToString();
         }
 
         public void Run(AmlParam p)
         {
-            Action.GetActivity(p.GetString("ACTIVITY")).Run(Load(p), Context);
+            var activity = Activity(p);
+            activity.Run(Load(activity, p), Context);
         }
     }
 
