@@ -6,6 +6,7 @@ using Xunit;
 
 namespace AutoMate.Plugins.Crm.Tests
 {
+    [Collection("DefaultWebProxy")]
     public class DeviceIdManagerTests : IDisposable
     {
         private readonly LiveIdDeviceService service = new LiveIdDeviceService();

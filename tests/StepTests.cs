@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using AutoMate.Core;
 using AutoMate.Plugins.Crm.Actions;
 using AutoMate.Plugins.Crm.Binders.DynamicsCrm;
@@ -19,6 +20,7 @@ namespace AutoMate.Plugins.Crm.Tests
     /// Each activity run through the host's step runner on a session that holds the fake-backed
     /// client, then the client's rules that the steps rest on.
     /// </summary>
+    [Collection("DefaultWebProxy")]
     public class StepTests : IDisposable
     {
         protected readonly StepRunner runner = new StepRunner(new DynamicsCrmAction());
@@ -152,13 +154,23 @@ namespace AutoMate.Plugins.Crm.Tests
         {
             var password = Crypt.Encrypt("secret", new DynamicsCrmAction().CryptPassphrase);
             var settings = "SESSION=\"new\" SERVER=\"127.0.0.1:1\" USERNAME=\"user\" PASSWORD=\"" + password + "\" AUTHTYPE=\"ActiveDirectory\" ";
-            var error = Assert.Throws<ActivityException>(() => runner.Run(runner.Read("<AMDYNAMICSCRM ACTIVITY=\"create_session\" "
-                + settings + "ORGANIZATIONURI=\"http://127.0.0.1:1/XRMServices/2011/Organization.svc\"/>")[0]));
-            Assert.Equal(CrmErrors.CrmFailed, error.Code);
+            var before = WebRequest.DefaultWebProxy;
+            try
+            {
+                var error = Assert.Throws<ActivityException>(() => runner.Run(runner.Read("<AMDYNAMICSCRM ACTIVITY=\"create_session\" " + settings
+                    + "PROXYTYPE=\"http\" PROXYSERVER=\"127.0.0.1\" PROXYPORT=\"3\" ORGANIZATIONURI=\"http://127.0.0.1:1/XRMServices/2011/Organization.svc\"/>")[0]));
+                Assert.Equal(CrmErrors.CrmFailed, error.Code);
+                // The proxy is in place before the first connection attempt, which fails here.
+                Assert.Equal(new Uri("http://127.0.0.1:3"), ((WebProxy)WebRequest.DefaultWebProxy).Address);
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = before;
+            }
 
-            error = Assert.Throws<ActivityException>(() => runner.Run(runner.Read("<AMDYNAMICSCRM ACTIVITY=\"create_session\" "
+            var discovery = Assert.Throws<ActivityException>(() => runner.Run(runner.Read("<AMDYNAMICSCRM ACTIVITY=\"create_session\" "
                 + settings + "AUTODISCOVER=\"YES\" ORGANIZATION=\"org\" PROTOCOL=\"http\"/>")[0]));
-            Assert.Equal(CrmErrors.AutoDiscoveryFailed, error.Code);
+            Assert.Equal(CrmErrors.AutoDiscoveryFailed, discovery.Code);
             Assert.False(runner.Context.Sessions.ContainsKey("new"));
         }
 

@@ -43,6 +43,22 @@ namespace AutoMate.Plugins.Crm.Client
         /// </summary>
         public override void Connect()
         {
+            var proxykConstruct = Server.Proxy;
+            // WebRequest.DefaultWebProxy is process-wide. Setting it here affects every later web
+            // request in the process, not just this client. It is set first, so discovery and the
+            // proxies below already go through it.
+            if (proxykConstruct.Type == ProxyType.Http)
+            {
+                var proxy = new WebProxy(proxykConstruct.Server, proxykConstruct.Port);
+                // Proxy credentials are attached only when both the user name and the password are
+                // non-empty.
+                if (!string.IsNullOrEmpty(proxykConstruct.Username) && !string.IsNullOrEmpty(proxykConstruct.Password))
+                {
+                    proxy.Credentials = new NetworkCredential(proxykConstruct.Username, proxykConstruct.Password);
+                }
+                WebRequest.DefaultWebProxy = proxy;
+            }
+
             if (Server.AutoDiscover)
             {
                 if (Server.ServerAddress.EndsWith(".dynamics.com"))
@@ -116,22 +132,6 @@ namespace AutoMate.Plugins.Crm.Client
             // and 120 leave the proxy's own timeout in place.
             if (Server.Timeout > 0  && Server.Timeout != 120)
                 serviceProxy.Timeout = TimeSpan.FromSeconds(Server.Timeout);
-
-            var proxykConstruct = Server.Proxy;
-            // WebRequest.DefaultWebProxy is process-wide. Setting it here affects every later web
-            // request in the process, not just this client. It takes effect only after the proxies
-            // above are already created.
-            if (proxykConstruct.Type == ProxyType.Http)
-            {
-                var proxy = new WebProxy(proxykConstruct.Server, proxykConstruct.Port);
-                // Proxy credentials are attached only when both the user name and the password are
-                // non-empty.
-                if (!string.IsNullOrEmpty(proxykConstruct.Username) && !string.IsNullOrEmpty(proxykConstruct.Password))
-                {
-                    proxy.Credentials = new NetworkCredential(proxykConstruct.Username, proxykConstruct.Password);
-                }
-                WebRequest.DefaultWebProxy = proxy;
-            }
         }
 
         /// <summary>
