@@ -75,7 +75,9 @@ namespace AutoMate.Plugins.Crm.Tests
         [Fact]
         public void StoredKeysAndFlagsLoadAsTheStepMeans()
         {
-            var binder = (ListEntityBinder)runner.Load(Read("<AMDYNAMICSCRM ACTIVITY=\"list_entity\" SESSION=\"s1\" PROVIDER=\"custom\" TIMOUT=\"30\" PASSWORD=\"not encrypted\"/>"));
+            var stored = Read("<AMDYNAMICSCRM ACTIVITY=\"list_entity\" SESSION=\"s1\" PROVIDER=\"custom\" TIMOUT=\"30\" PASSWORD=\"not encrypted\"/>");
+            Assert.Equal("30", stored.GetString(Parameters.ParamTimeout));
+            var binder = (ListEntityBinder)runner.Load(stored);
             Assert.Equal(ConnectionType.Session_Based, binder.Provider);
             Assert.Equal(30, binder.RTimeout);
             Assert.Equal(string.Empty, binder.Password);

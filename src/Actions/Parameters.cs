@@ -25,10 +25,10 @@ namespace AutoMate.Plugins.Crm.Actions
         public const string ParamAuthType = "AUTHTYPE";
 
         /// <summary>
-        /// The stored key is spelled "TIMOUT"; the action class maps it to "TIMEOUT", so this value
-        /// and that map must change together.
+        /// Older steps store the key spelled "TIMOUT"; the action class maps it to "TIMEOUT" when a
+        /// step is loaded, so this value and that map must change together.
         /// </summary>
-        public const string ParamTimeout = "TIMOUT";
+        public const string ParamTimeout = "TIMEOUT";
 
         public const string ParamResultVariable = "RESULTVARIABLE";
 
