@@ -196,6 +196,9 @@ namespace AutoMate.Plugins.Crm.Tests
             runner.Context.Sessions.Clear();
             error = Assert.Throws<ActivityException>(() => Run("delete_entity", "ENTITY=\"account\" ID=\"" + id + "\""));
             Assert.Equal(CrmErrors.Session, error.Code);
+            var declared = new System.Collections.Generic.List<AutoMateException>();
+            new DynamicsCrmAction().DeclareExceptions(declared);
+            Assert.Contains(declared, e => e is ActivityException declaredError && Equals(declaredError.Code, CrmErrors.Session));
 
             Assert.Empty(service.Calls);
             Assert.Equal("kept", System.IO.File.ReadAllText(File("b.bin")));

@@ -13,9 +13,6 @@ namespace AutoMate.Plugins.Crm.Actions
         TimeOut = 28029,
         AutoDiscoveryFailed = 28052,
         CrmFailed = 31000,
-        /// <summary>
-        /// Session has no entry in DeclareExceptions.
-        /// </summary>
         Session = 32000,
     }
 }

@@ -54,6 +54,8 @@ namespace AutoMate.Plugins.Crm.Actions
 
             exceptions.Add(new ActivityException(
                 CrmErrors.CrmFailed, R.ErrorCrmFailed));
+            exceptions.Add(new ActivityException(
+                CrmErrors.Session, R.ErrorSession));
         }
 
         /// <summary>
