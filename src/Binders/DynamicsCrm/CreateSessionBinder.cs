@@ -387,11 +387,11 @@ namespace AutoMate.Plugins.Crm.Binders.DynamicsCrm
             this.ProxyPort = p.GetString(PProxyPort, Default_ProxyPort);
             this.ProxyType = p.GetEnum<ProxyType>(PProxyType, Default_ProxyType);
             // Proxy server and credentials are read only for an Http proxy. Authentication is
-            // switched on only when both the proxy user and proxy password keys are present.
+            // switched on when the proxy user key is present; the password may be absent.
             if (ProxyType == ProxyType.Http)
             {
                 this.ProxyServer = p.GetString(PProxyServer);
-                if (p.Has(PProxyUser) && p.Has(PProxyPassword))
+                if (p.Has(PProxyUser))
                 {
                     this.bUseAuth = true;
                     this.ProxyUser = p.GetString(PProxyUser);
