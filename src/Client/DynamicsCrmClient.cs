@@ -43,18 +43,18 @@ namespace AutoMate.Plugins.Crm.Client
         /// </summary>
         public override void Connect()
         {
-            var proxykConstruct = Server.Proxy;
+            var proxyConstruct = Server.Proxy;
             // WebRequest.DefaultWebProxy is process-wide. Setting it here affects every later web
             // request in the process, not just this client. It is set first, so discovery and the
             // proxies below already go through it.
-            if (proxykConstruct.Type == ProxyType.Http)
+            if (proxyConstruct.Type == ProxyType.Http)
             {
-                var proxy = new WebProxy(proxykConstruct.Server, proxykConstruct.Port);
+                var proxy = new WebProxy(proxyConstruct.Server, proxyConstruct.Port);
                 // Proxy credentials are attached only when both the user name and the password are
                 // non-empty.
-                if (!string.IsNullOrEmpty(proxykConstruct.Username) && !string.IsNullOrEmpty(proxykConstruct.Password))
+                if (!string.IsNullOrEmpty(proxyConstruct.Username) && !string.IsNullOrEmpty(proxyConstruct.Password))
                 {
-                    proxy.Credentials = new NetworkCredential(proxykConstruct.Username, proxykConstruct.Password);
+                    proxy.Credentials = new NetworkCredential(proxyConstruct.Username, proxyConstruct.Password);
                 }
                 WebRequest.DefaultWebProxy = proxy;
             }
@@ -99,13 +99,13 @@ namespace AutoMate.Plugins.Crm.Client
                         // Obtain information about the organizations that the system user belongs to.
                         var orgs = DiscoverOrganizations(discoveryServiceProxy);
                         // Obtains the Web address (Uri) of the target organization.
-                        var _organization = FindOrganization(Server.OrganizationName, orgs);
+                        var organization = FindOrganization(Server.OrganizationName, orgs);
                         // Only the friendly-name overload of FindOrganization takes an
                         // OrganizationDetailCollection, so this match is on FriendlyName and is
                         // case-sensitive. It is not a match on the unique name.
-                        if (_organization != null)
+                        if (organization != null)
                         {
-                            Server.OrganizationUri = _organization.Endpoints[EndpointType.OrganizationService];
+                            Server.OrganizationUri = organization.Endpoints[EndpointType.OrganizationService];
                         }
                         else
                         {
@@ -425,16 +425,16 @@ namespace AutoMate.Plugins.Crm.Client
             columnSet.Columns.Add("documentbody");
 
             Guid guid = new Guid(entityId);
-            Entity documentBody = orgProxy.Retrieve("annotation",
+            Entity annotation = orgProxy.Retrieve("annotation",
                 guid,
                 columnSet);
 
-            if (documentBody != null)
+            if (annotation != null)
             {
                 // Write the saved document to the selected location
                 using (FileStream fileStream = new FileStream(destination, FileMode.Create))
                 {
-                    var data = Convert.FromBase64String(documentBody["documentbody"] as string);
+                    var data = Convert.FromBase64String(annotation["documentbody"] as string);
 
                     fileStream.Write(data, 0, data.Length);
                 }
@@ -489,9 +489,9 @@ namespace AutoMate.Plugins.Crm.Client
                 EntityFilters = EntityFilters.Attributes
             });
 
-            var accountEntity = retrieveResponse.EntityMetadata;
-            accountEntity.IsAuditEnabled = new BooleanManagedProperty(flag);
-            var updateRequest = new UpdateEntityRequest { Entity = accountEntity };
+            var entityMetadata = retrieveResponse.EntityMetadata;
+            entityMetadata.IsAuditEnabled = new BooleanManagedProperty(flag);
+            var updateRequest = new UpdateEntityRequest { Entity = entityMetadata };
 
             var updateResponse = (UpdateEntityResponse)orgProxy.Execute(updateRequest);
         }
@@ -540,7 +540,7 @@ namespace AutoMate.Plugins.Crm.Client
             {
                 var audit = item.AuditRecord;
 
-                var temp = GetEntityAttributes(fieldNames, audit);
+                var auditAttributes = GetEntityAttributes(fieldNames, audit);
                 var detail = item as AttributeAuditDetail;
                 if (detail != null)
                 {
@@ -577,10 +577,10 @@ namespace AutoMate.Plugins.Crm.Client
                                 attribute.Key, oldValue, newValue));
                         }
                     }
-                    temp.Add("auditrecords", sb.ToString());
+                    auditAttributes.Add("auditrecords", sb.ToString());
                 }
 
-                entityAttributes.Add(temp);
+                entityAttributes.Add(auditAttributes);
             }
 
             if (fieldNames.Count > 0)
