@@ -30,7 +30,7 @@ namespace AutoMate.Plugins.Crm.Client
         /// </summary>
         private int PageCount = 10;
 
-        public DynamicsCrmClient(ServerConstruct construct) : base()
+        public DynamicsCrmClient(ServerConstruct construct)
         {
             Server = construct;
         }
@@ -274,10 +274,9 @@ namespace AutoMate.Plugins.Crm.Client
                 foreach (var attr in entityAttributes)
                 {
                     var values = new List<string>();
-                    string value = string.Empty;
                     foreach (var field in fieldNames.Keys)
                     {
-                        value = string.Empty;
+                        string value;
                         attr.TryGetValue(field, out value);
                         values.Add(value);
                     }
@@ -322,10 +321,9 @@ namespace AutoMate.Plugins.Crm.Client
                 foreach (var attr in entityAttributes)
                 {
                     var values = new List<string>();
-                    string value = string.Empty;
                     foreach (var field in fieldNames.Keys)
                     {
-                        value = string.Empty;
+                        string value;
                         attr.TryGetValue(field, out value);
                         values.Add(value);
                     }
@@ -343,7 +341,6 @@ namespace AutoMate.Plugins.Crm.Client
         /// </summary>
         public override string Create(string entityLogicalName, List<AttributeConstruct> attributes)
         {
-            string id = string.Empty;
             var orgProxy = serviceProxy as IOrganizationService;
 
             Entity entity = new Entity(entityLogicalName);
@@ -352,10 +349,7 @@ namespace AutoMate.Plugins.Crm.Client
                 entity[attr.LogicalName] = GetAttributeValue(attr);
             }
 
-            var guid = orgProxy.Create(entity);
-            id = guid.ToString();
-
-            return id;
+            return orgProxy.Create(entity).ToString();
         }
 
         /// <summary>
@@ -386,7 +380,6 @@ namespace AutoMate.Plugins.Crm.Client
         /// </summary>
         public override string RunWorkflow(string workflowId, string entityId)
         {
-            var id = string.Empty;
             var orgProxy = serviceProxy as IOrganizationService;
             SetStateRequest setStateRequest = new SetStateRequest()
             {
@@ -410,8 +403,7 @@ namespace AutoMate.Plugins.Crm.Client
             ExecuteWorkflowResponse response =
                 (ExecuteWorkflowResponse)orgProxy.Execute(request);
 
-            id = response.Id.ToString();
-            return id;
+            return response.Id.ToString();
         }
 
         /// <summary>
@@ -448,7 +440,6 @@ namespace AutoMate.Plugins.Crm.Client
         /// </summary>
         public override string UploadAttachment(string fileName, string mimeType, string parentId, string parentLogicalName)
         {
-            string id = string.Empty;
             var orgProxy = serviceProxy as IOrganizationService;
 
             Entity filesEntity = new Entity("annotation");
@@ -468,12 +459,8 @@ namespace AutoMate.Plugins.Crm.Client
                 data = new byte[fStream.Length];
                 fStream.Read(data, 0, (int)fStream.Length);
             }
-            string body = Convert.ToBase64String(data);
-            filesEntity["documentbody"] = body;
-            Guid guid = orgProxy.Create(filesEntity);
-            id = guid.ToString();
-
-            return id;
+            filesEntity["documentbody"] = Convert.ToBase64String(data);
+            return orgProxy.Create(filesEntity).ToString();
         }
 
         /// <summary>
@@ -493,7 +480,7 @@ namespace AutoMate.Plugins.Crm.Client
             entityMetadata.IsAuditEnabled = new BooleanManagedProperty(flag);
             var updateRequest = new UpdateEntityRequest { Entity = entityMetadata };
 
-            var updateResponse = (UpdateEntityResponse)orgProxy.Execute(updateRequest);
+            orgProxy.Execute(updateRequest);
         }
 
         /// <summary>
@@ -547,7 +534,7 @@ namespace AutoMate.Plugins.Crm.Client
                     if (!fieldNames.ContainsKey("auditrecords"))
                         fieldNames.Add("auditrecords", string.Empty);
 
-                    var sb = new System.Text.StringBuilder();
+                    var sb = new StringBuilder();
                     // First pass covers attributes present in the new value. Those with no old
                     // value show "(no value)" as the old value.
                     foreach (var attribute in detail.NewValue.Attributes)
@@ -589,10 +576,9 @@ namespace AutoMate.Plugins.Crm.Client
                 foreach (var attr in entityAttributes)
                 {
                     var values = new List<string>();
-                    string value = string.Empty;
                     foreach (var field in fieldNames.Keys)
                     {
-                        value = string.Empty;
+                        string value;
                         attr.TryGetValue(field, out value);
                         values.Add(value);
                     }
@@ -728,11 +714,11 @@ namespace AutoMate.Plugins.Crm.Client
             }
 
             XmlAttribute pageAttr = doc.CreateAttribute("page");
-            pageAttr.Value = System.Convert.ToString(page);
+            pageAttr.Value = Convert.ToString(page);
             attrs.Append(pageAttr);
 
             XmlAttribute countAttr = doc.CreateAttribute("count");
-            countAttr.Value = System.Convert.ToString(count);
+            countAttr.Value = Convert.ToString(count);
             attrs.Append(countAttr);
 
             StringBuilder sb = new StringBuilder(1024);
