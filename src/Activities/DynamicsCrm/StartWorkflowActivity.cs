@@ -34,7 +34,7 @@ namespace AutoMate.Plugins.Crm.Activities.DynamicsCrm
         public override void Run(GenericBinder binder, IContext context)
         {
             var b = (Binders.DynamicsCrm.StartWorkflowBinder)binder;
-            String workflowId = b.RQWorkflowId, id = b.REntityId, variable = b.RResultVariable;
+            String workflowId = b.RWorkflowId, id = b.REntityId, variable = b.RResultVariable;
             Core.Utilities.Run(b, context, client => context.Variables[variable] = client.RunWorkflow(workflowId, id));
         }
     }

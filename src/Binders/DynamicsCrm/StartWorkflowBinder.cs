@@ -42,10 +42,7 @@ namespace AutoMate.Plugins.Crm.Binders.DynamicsCrm
 			set { _ResultVariable = value; RaisePropertyChanged("ResultVariable"); }
 		}
 
-		/// <summary>
-		/// Same check as the other required getters, but named RQ rather than R.
-		/// </summary>
-		public string RQWorkflowId
+		public string RWorkflowId
 		{
 			get
 			{
