@@ -21,12 +21,12 @@ namespace AutoMate.Plugins.Crm.Activities.DynamicsCrm
         {
             StringBuilder sb = new StringBuilder();
 
-            String e = p.GetString("ENTITY");
+            String entity = p.GetString("ENTITY");
             String resultDataSet = p.GetString("RESULTDATASET");
 
             // The arguments are the result dataset first and then the entity, which is the reverse
             // of the other steps. The format string must use this order.
-            sb.Append(String.Format(AutoMate.Resources.Plugins.Crm.R.ActivitySDDynamicsCrmListEntity, resultDataSet, e));
+            sb.Append(String.Format(AutoMate.Resources.Plugins.Crm.R.ActivitySDDynamicsCrmListEntity, resultDataSet, entity));
 
             // The session text is appended after the main sentence.
             sb.Append(Core.Utilities.GetSessionString(p, this.Action));
