@@ -48,7 +48,8 @@ namespace AutoMate.Plugins.Crm.Binders.DynamicsCrm
             set { if (value != this._Attribute) _Attribute = value; }
         }
         
-        private const String PEntity = "ENTITY";        private const String PResultVariable = "RESULTVARIABLE";
+        private const String PEntity = "ENTITY";
+        private const String PResultVariable = "RESULTVARIABLE";
 
         public CreateEntityBinder() : base() { }
 

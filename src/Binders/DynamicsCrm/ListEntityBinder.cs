@@ -123,21 +123,21 @@ namespace AutoMate.Plugins.Crm.Binders.DynamicsCrm
 			if (!String.IsNullOrWhiteSpace(Entity))
 				p.Set(PEntity, Entity);
 
-				// Only the value for the chosen mode is written, so switching modes drops the
-				// other one on the next save, which keeps Load's key-based guess right.
-				if (QueryType == QueryType.Expression)
+			// Only the value for the chosen mode is written, so switching modes drops the
+			// other one on the next save, which keeps Load's key-based guess right.
+			if (QueryType == QueryType.Expression)
+			{
+				if (ColumnType == ColumnType.SpecificColumns)
 				{
-					if (ColumnType == ColumnType.SpecificColumns)
-					{
-						if (!String.IsNullOrWhiteSpace(Columns))
-							p.Set(PColumns, Columns);
-					}
+					if (!String.IsNullOrWhiteSpace(Columns))
+						p.Set(PColumns, Columns);
 				}
-				else
-				{
-					if (!String.IsNullOrWhiteSpace(Query))
-						p.Set(PQuery, Query);
-				}
+			}
+			else
+			{
+				if (!String.IsNullOrWhiteSpace(Query))
+					p.Set(PQuery, Query);
+			}
 			if (!String.IsNullOrWhiteSpace(Dataset))
 				p.Set(PDataset, Dataset);
 		}
