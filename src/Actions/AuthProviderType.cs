@@ -16,11 +16,11 @@ namespace AutoMate.Plugins.Crm.Actions
 		ActiveDirectory,
 		[EnumMarkup(ResourceClass = typeof(R), Parameter = "federation", LabelResource = "EnumLabelFederation")]
 		Federation,
+		/// <summary>
+		/// Renaming this member breaks the string default "LiveId" unless that default changes too.
+		/// </summary>
 		[EnumMarkup(ResourceClass = typeof(R), Parameter = "live_id", LabelResource = "EnumLabelLiveId")]
 		LiveId,
-		/// <summary>
-		/// Renaming a member breaks the string default "LiveId" unless that default changes too.
-		/// </summary>
 		[EnumMarkup(ResourceClass = typeof(R), Parameter = "online_federation", LabelResource = "EnumLabelOnlineFederation")]
 		OnlineFederation
 	}

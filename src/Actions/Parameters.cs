@@ -1,11 +1,11 @@
 namespace AutoMate.Plugins.Crm.Actions 
 {
+    /// <summary>
+    /// Each constant is the key an action's setting is stored under, so changing a value breaks
+    /// settings already saved under the old key.
+    /// </summary>
     public class Parameters
     {
-        /// <summary>
-        /// Each constant is the key an action's setting is stored under, so changing a value breaks
-        /// settings already saved under the old key.
-        /// </summary>
         public const string ParamProvider = "PROVIDER";
 
         public const string ParamProtocol = "PROTOCOL";
